@@ -103,9 +103,8 @@ public class MakeCubes : MonoBehaviour
                 string line;
                 while ((line = sr.ReadLine()) != null)
                 {
-                    // Skips blank and comment lines; a line of one character makes Substring
-                    // throw, and that exception ends the whole load.
-                    if (string.IsNullOrEmpty(line) || line.Substring(0, 2).Equals("//"))
+                    // Skips blank and comment lines.
+                    if (string.IsNullOrEmpty(line) || line.StartsWith("//"))
                         continue;
 
                     string temp = line; // Just in case error message
@@ -379,7 +378,7 @@ public class MakeCubes : MonoBehaviour
         catch (System.Exception ex)
         {
             // Any exception stops reading at that line; settings applied before it stay in place.
-            Debug.Log("Encountered exception during loading " + Application.dataPath + "/userprefs.txt: " + ex.Message);
+            Debug.Log("Encountered exception during loading " + path + ": " + ex.Message);
             return;
         }
 

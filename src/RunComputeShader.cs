@@ -7,7 +7,7 @@ public class RunComputeShader : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-
+        RunShader();
     }
 
     // Update is called once per frame

@@ -53,6 +53,8 @@ public class JobTests
             "renderstyle: lines",
             "antialiasing: 3",
             "maxvelocity: fast",
+            " ",
+            "mincharge: 2",
             "colour: blue",
             "maxcharge: 3",
             "cpucubecount: 20",
@@ -64,6 +66,7 @@ public class JobTests
         Assert.Equal(8f, cubes.maxVelocity);
         Assert.Contains("Failed setting maxVelocity", log.ToString());
         Assert.Contains("Found unusual pieces[0] value of colour", log.ToString());
+        Assert.Equal(2f, cubes.minCharge);
         Assert.Equal(3f, cubes.maxCharge);
         Assert.Equal(20, cubes.lightCount);
     }
@@ -215,6 +218,15 @@ public class JobTests
         buffer.GetData(points);
         Assert.Equal(new[] { hand[0], hand[1], hand[1], hand[2], hand[2] }, points.Select(point => point.position));
         Assert.NotEqual(Vector3.zero, scene.pipe.transform.position);
+    }
+
+    [Fact]
+    public void ComputeRunnerFindsItsKernelAtStart()
+    {
+        GameObject runner = new GameObject("Compute Runner");
+        runner.AddComponent<RunComputeShader>().shader = new ComputeShader("Other");
+
+        Assert.Throws<System.ArgumentException>(() => runner.SendMessage("Start"));
     }
 
     [Fact]
