@@ -31,12 +31,13 @@ public class Program
             ViveInput.Left.TriggerAxis = 0.5f;
             ViveInput.Left.Buttons.Grip = frame >= frames - StaticFPS.frameRate ? ButtonState.Pressed : ButtonState.Released;
 
-            // A bass-heavy tone: 80 Hz beating twice a second, with a little of 1000 Hz.
+            // A bass-heavy tone: 80 Hz swelling and fading 1.25 times a second, with a little of
+            // 1000 Hz.
             float[] tone = new float[1024];
             for (int i = 0; i < tone.Length; i++)
             {
                 float s = t + i / 48000f;
-                tone[i] = (0.3f + 0.25f * Mathf.Sin(12.566f * t)) * Mathf.Sin(502.65f * s) + 0.05f * Mathf.Sin(6283.2f * s);
+                tone[i] = (0.3f + 0.25f * Mathf.Sin(7.854f * t)) * Mathf.Sin(502.65f * s) + 0.05f * Mathf.Sin(6283.2f * s);
             }
             AudioListener.output = tone;
 

@@ -296,7 +296,7 @@ namespace UnityEngine
         public Vector3 center;
     }
 
-    public class ComputeBuffer : System.IDisposable
+    public class ComputeBuffer
     {
         System.Array data;
         bool valid = true;
