@@ -175,18 +175,20 @@ public class JobTests
     public void AudioMeasuresTheBandOfWhatPlays()
     {
         AudioData audio = new GameObject("Audio").AddComponent<AudioData>();
-        float[] Bands(float[] playing)
+        int Loudest(float[] playing)
         {
             AudioListener.output = playing;
             audio.gameObject.SendMessage("Update");
             Assert.Equal((audio.bassVol + audio.midVol + audio.trebleVol) / 3f, audio.avgVol, 5);
-            return new float[] { audio.bassVol, audio.midVol, audio.trebleVol };
+            float[] bands = { audio.bassVol, audio.midVol, audio.trebleVol };
+            return System.Array.IndexOf(bands, bands.Max());
         }
 
-        Assert.Equal(0, System.Array.IndexOf(Bands(Tone(100)), Bands(Tone(100)).Max()));
-        Assert.Equal(1, System.Array.IndexOf(Bands(Tone(1000)), Bands(Tone(1000)).Max()));
-        Assert.Equal(2, System.Array.IndexOf(Bands(Tone(10000)), Bands(Tone(10000)).Max()));
-        Assert.Equal(new float[3], Bands(new float[1024]));
+        Assert.Equal(0, Loudest(Tone(100)));
+        Assert.Equal(1, Loudest(Tone(1000)));
+        Assert.Equal(2, Loudest(Tone(10000)));
+        Loudest(new float[1024]);
+        Assert.Equal(0f, audio.bassVol + audio.midVol + audio.trebleVol);
     }
 
     [Fact]
