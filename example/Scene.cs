@@ -18,7 +18,6 @@ public class Scene
     public MakeCubes cubes;
     public ReflectionProbe reflectionProbe;
     public TestPipe testPipe;
-    public RunComputeShader computeRunner;
 
     public Scene()
     {
@@ -46,8 +45,7 @@ public class Scene
         testPipe = pipe.AddComponent<TestPipe>();
         testPipe.mat = new Material { name = "pipe" };
 
-        computeRunner = runner.AddComponent<RunComputeShader>();
-        computeRunner.shader = new ComputeShader("CSMain");
+        runner.AddComponent<RunComputeShader>().shader = new ComputeShader("CSMain");
     }
 
     public void Send(string message)
