@@ -138,7 +138,9 @@ public class MakeCubes : MonoBehaviour
                     else if (parts[0].ToLower().Equals("renderstyle"))
                     {
                         int id = -1;
-                        if (parts[1].Trim().ToLower().Equals("points"))
+                        if (parts.Length < 2)
+                            id = -1;
+                        else if (parts[1].Trim().ToLower().Equals("points"))
                             id = 0;
                         else if (parts[1].Trim().ToLower().Equals("lines"))
                             id = 1;
@@ -357,8 +359,8 @@ public class MakeCubes : MonoBehaviour
                     {
                         try
                         {
-                            // Capped at the cpuCubeCount already read, so cpucubecount must come
-                            // before lightcount in the file for this cap to apply.
+                            // Capped at the cpuCubeCount already read; CreateCPUCubes caps it
+                            // again, so cpucubecount may also come after lightcount in the file.
                             lightCount = (int) Mathf.Clamp(float.Parse(parts[1]), 0, cpuCubeCount);
                         }
                         catch (System.Exception)
@@ -493,7 +495,8 @@ public class MakeCubes : MonoBehaviour
         // Make lights based on CPU cubes
         GameObject lightContainer = new GameObject("Lights");
         // Lights are created once here and are never destroyed or resized if lightCount changes
-        // later.
+        // later. There is at most one light per CPU particle.
+        lightCount = (int) Mathf.Min(lightCount, cpuCubeCount);
         lights = new Light[lightCount];
 
         for (int i = 0; i < lights.Length; i++)
@@ -547,8 +550,8 @@ public class MakeCubes : MonoBehaviour
                 continue;
 
             // Lights are spaced evenly across the CPU particles. With 500 particles and 5 lights,
-            // particles 0, 100, ... 400 carry the lights. If lightCount is greater than
-            // cpuCubeCount the divisor becomes 0 and this throws.
+            // particles 0, 100, ... 400 carry the lights. CreateCPUCubes keeps lightCount at
+            // most cpuCubeCount, so the divisor is at least 1.
             int lightIndex = i / (cpuCubeCount / lightCount);
             if (i % (cpuCubeCount / lightCount) == 0 && lightIndex < lights.Length)
             {

@@ -69,6 +69,12 @@ public class JobTests
         Assert.Equal(2f, cubes.minCharge);
         Assert.Equal(3f, cubes.maxCharge);
         Assert.Equal(20, cubes.lightCount);
+
+        Scene reordered = Start("lightcount: 5\ncpucubecount: 2");
+        reordered.Frame();
+        Light[] lights = Private<Light[]>(reordered.cubes, "lights");
+        Assert.Equal(2, lights.Length);
+        Assert.Equal(Private<CubeData[]>(reordered.cubes, "cpuCubes")[1].position, lights[1].transform.position);
     }
 
     [Fact]
