@@ -107,14 +107,6 @@ public class MakeCubes : MonoBehaviour
                     if (string.IsNullOrEmpty(line) || line.StartsWith("//"))
                         continue;
 
-                    string temp = line; // Just in case error message
-                    for (int i = 0; i < line.Length; i++)
-                    {
-                        if (!line[i].Equals(' '))
-                            temp += line[i];
-                    }
-
-                    temp = line;
                     // Splits on ':' and drops empty pieces, so "cubecount:" yields a single part
                     // and parts[1] throws inside that key's try block.
                     string[] parts = line.Split(new string[] { ":" }, System.StringSplitOptions.RemoveEmptyEntries);
@@ -131,7 +123,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting cubeCount. Current line is " + temp);
+                            Debug.Log("Failed setting cubeCount. Current line is " + line);
                         }
                         Debug.Log("Set cubeCount to " + cubeCount);
                     }
@@ -159,7 +151,7 @@ public class MakeCubes : MonoBehaviour
                         else
                         {
                             mat = materialOptions[0];
-                            Debug.Log("Failed setting render style. Current line is " + temp);
+                            Debug.Log("Failed setting render style. Current line is " + line);
                         }
                     }
                     else if (parts[0].ToLower().Equals("antialiasing"))
@@ -181,7 +173,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting anti-aliasing. Current line is " + temp);
+                            Debug.Log("Failed setting anti-aliasing. Current line is " + line);
                         }
                         Debug.Log("Set antialiasing to " + QualitySettings.antiAliasing);
                     }
@@ -193,7 +185,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting controllerForce. Current line is " + temp);
+                            Debug.Log("Failed setting controllerForce. Current line is " + line);
                         }
                         Debug.Log("Set controllerForce to " + controllerForce);
                     }
@@ -205,7 +197,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting dispersionDistance. Current line is " + temp);
+                            Debug.Log("Failed setting dispersionDistance. Current line is " + line);
                         }
                         Debug.Log("Set dispersionDistance to " + dispersionDistance);
                     }
@@ -217,7 +209,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting dispersionFactor. Current line is " + temp);
+                            Debug.Log("Failed setting dispersionFactor. Current line is " + line);
                         }
                         Debug.Log("Set dispersionFactor to " + dispersionFactor);
                     }
@@ -229,7 +221,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting dampening. Current line is " + temp);
+                            Debug.Log("Failed setting dampening. Current line is " + line);
                         }
                         Debug.Log("Set dampening to " + dampening);
                     }
@@ -241,7 +233,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting maxVelocity. Current line is " + temp);
+                            Debug.Log("Failed setting maxVelocity. Current line is " + line);
                         }
                         Debug.Log("Set maxVelocity to " + maxVelocity);
                     }
@@ -253,7 +245,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting minCharge. Current line is " + temp);
+                            Debug.Log("Failed setting minCharge. Current line is " + line);
                         }
                         Debug.Log("Set minCharge to " + minCharge);
                     }
@@ -265,7 +257,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting maxCharge. Current line is " + temp);
+                            Debug.Log("Failed setting maxCharge. Current line is " + line);
                         }
                         Debug.Log("Set maxCharge to " + maxCharge);
                     }
@@ -277,7 +269,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting shadowStrength. Current line is " + temp);
+                            Debug.Log("Failed setting shadowStrength. Current line is " + line);
                         }
                         Debug.Log("Set shadowStrength to " + shadowStrength);
                     }
@@ -289,7 +281,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting minBrightness. Current line is " + temp);
+                            Debug.Log("Failed setting minBrightness. Current line is " + line);
                         }
                         Debug.Log("Set minBrightness to " + minBrightness);
                     }
@@ -301,7 +293,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting lightRadius. Current line is " + temp);
+                            Debug.Log("Failed setting lightRadius. Current line is " + line);
                         }
                         Debug.Log("Set lightRadius to " + lightRadius);
                     }
@@ -313,7 +305,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting minSize. Current line is " + temp);
+                            Debug.Log("Failed setting minSize. Current line is " + line);
                         }
                         Debug.Log("Set minSize to " + minSize);
                     }
@@ -325,7 +317,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting maxSize. Current line is " + temp);
+                            Debug.Log("Failed setting maxSize. Current line is " + line);
                         }
                         Debug.Log("Set maxSize to " + maxSize);
                     }
@@ -337,7 +329,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting maxSizeDistance. Current line is " + temp);
+                            Debug.Log("Failed setting maxSizeDistance. Current line is " + line);
                         }
                         Debug.Log("Set maxSizeDistance to " + maxSizeDistance);
                     }
@@ -351,7 +343,7 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting cpuCubeCount. Current line is " + temp);
+                            Debug.Log("Failed setting cpuCubeCount. Current line is " + line);
                         }
                         Debug.Log("Set cpuCubeCount to " + cpuCubeCount);
                     }
@@ -365,13 +357,13 @@ public class MakeCubes : MonoBehaviour
                         }
                         catch (System.Exception)
                         {
-                            Debug.Log("Failed setting lightCount. Current line is " + temp);
+                            Debug.Log("Failed setting lightCount. Current line is " + line);
                         }
                         Debug.Log("Set lightCount to " + lightCount);
                     }
                     else
                     {
-                        Debug.Log("Found unusual pieces[0] value of " + parts[0] + ", line is " + temp);
+                        Debug.Log("Found unusual pieces[0] value of " + parts[0] + ", line is " + line);
                     }
                 }
                 sr.Close();
