@@ -158,15 +158,15 @@ public class MakeCubes : MonoBehaviour
                     {
                         try
                         {
-                            int temp2 = (int)Mathf.Clamp(int.Parse(parts[1]), 1, 8);
+                            int samples = (int)Mathf.Clamp(int.Parse(parts[1]), 1, 8);
 
                             // Antialiasing only accepts 1, 2, 4 or 8, so a value such as 3 rounds
                             // up to 4 and 6 rounds up to 8.
-                            if (temp2 == 1)
-                                QualitySettings.antiAliasing = temp2;
-                            else if (temp2 == 2)
-                                QualitySettings.antiAliasing = temp2;
-                            else if (temp2 <= 4)
+                            if (samples == 1)
+                                QualitySettings.antiAliasing = samples;
+                            else if (samples == 2)
+                                QualitySettings.antiAliasing = samples;
+                            else if (samples <= 4)
                                 QualitySettings.antiAliasing = 4;
                             else
                                 QualitySettings.antiAliasing = 8;
