@@ -9,8 +9,6 @@ public class TestPipe : MonoBehaviour
     List<PipeData> data;
     List<Vector3> speeds;
 
-    Color tempCol = Color.red;
-
     // Use this for initialization
     void Start()
     {
