@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 // One class, so the tests that share the engine's and the Vive's static state run one at a time.
-public class JobTests
+public class SceneTests
 {
     /// <summary>
     /// Builds the example's scene with prefs as userprefs.txt and a Vive at rest, and starts it.
